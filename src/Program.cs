@@ -56,7 +56,6 @@ namespace Puppy
             catch { }
             // [런처 로직 끝]
 
-            Application.SetHighDpiMode(HighDpiMode.PerMonitorV2);
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
 
