@@ -387,6 +387,7 @@ namespace Puppy
                 Rectangle wa = Screen.FromPoint(cursorPos).WorkingArea;     // 해당 모니터의 "작업 영역(=WorkingArea)" 가져오기
 
                 // 레이아웃 계산이 완료된 실제 폭/높이 사용 (창이 없을 때는 기본값 사용)
+                _ = form.Handle; // 핸들을 만들 때(OnHandleCreated) 글자에 맞춰 크기가 정해진다
                 int formWidth = form.Width > 0 ? form.Width : 300;
                 int formHeight = form.Height > 0 ? form.Height : 120;
 
