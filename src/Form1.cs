@@ -30,6 +30,7 @@ namespace Puppy
         private WebView2 webView;
         private TrayAnimator animator;
         internal NotifyIcon trayIcon;
+        private System.ComponentModel.IContainer components = new System.ComponentModel.Container();
 
         public Form1(bool wasRunning)
         {
@@ -114,10 +115,10 @@ namespace Puppy
 
 // 5. 트레이 아이콘: 열기 / 종료
             animator = new TrayAnimator(this);
-            var menu = new ContextMenuStrip();
+            var menu = new ContextMenuStrip(components);
             menu.Items.Add("열기", null, async (s, e) => await ShowFromTray());
             menu.Items.Add("종료", null, (s, e) => { trayIcon.Visible = false; Application.Exit(); });
-            trayIcon = new NotifyIcon() { Icon = Resource.puppy_icon, Text = "Puppy", ContextMenuStrip = menu, Visible = true };
+            trayIcon = new NotifyIcon(components) { Icon = Resource.puppy_icon, Text = "Puppy", ContextMenuStrip = menu, Visible = true };
             trayIcon.MouseClick += async (s, e) => { if (e.Button == MouseButtons.Left) await ShowFromTray(); };
 
             // 이전 실행본을 종료하고 시작했으면 알림
@@ -126,6 +127,16 @@ namespace Puppy
                 if (wasRunning)
                     NotificationForm.ShowNotification("이전에 실행 중이던 Puppy를 종료하고 새로 시작했습니다.", this.Location);
             };
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            // 창과 함께 트레이 아이콘과 메뉴도 정리
+            if (disposing && (components != null))
+            {
+                components.Dispose();
+            }
+            base.Dispose(disposing);
         }
 
         /// <summary>
