@@ -26,7 +26,7 @@ public class StartTests
         Assert.Equal(new Uri(ConfigurationManager.AppSettings["HomeUrl"]), web.Source);
         Assert.Equal(DockStyle.Fill, web.Dock);
 
-        await Task.Delay(300);
+        await Task.Delay(1000);
         Assert.Null(Ui.Popup("종료하고"));
     });
 

@@ -35,7 +35,14 @@ static class Ui
         var done = new TaskCompletionSource<bool>();
         marshal.BeginInvoke(new Action(async () =>
         {
-            try { await body(); done.SetResult(true); }
+            try
+            {
+                await body();
+                // Mono's X11 driver can crash when the popups of one test, each on its own
+                // thread, still draw while the next test runs: each test waits for its popups.
+                await Until(() => !Application.OpenForms.OfType<NotificationForm>().Any());
+                done.SetResult(true);
+            }
             catch (Exception e) { done.SetException(e); }
         }));
         Assert.True(Task.WhenAny(done.Task, Task.Delay(60000)).Result == done.Task, "the UI test did not finish");

@@ -50,6 +50,16 @@ public class UpdateTests : IDisposable
         catch (HttpListenerException) { } // the client went away
     });
 
+    /// <summary>The main window and the progress form that the update picture shows over it.</summary>
+    static (Form1, UpdateProgressForm) Open()
+    {
+        var form = new Form1(false);
+        form.Show();
+        var progress = new UpdateProgressForm(form);
+        progress.Show();
+        return (form, progress);
+    }
+
     void AssertExeUntouched()
     {
         Assert.Equal(oldExe, File.ReadAllBytes(exe));
@@ -59,10 +69,8 @@ public class UpdateTests : IDisposable
     [Fact]
     public void CompleteDownload_ReplacesTheExe_KeepingTheOldOneAside() => Ui.Run(async () =>
     {
-        using var form = new Form1(false);
-        form.Show();
-        var progress = new UpdateProgressForm(form);
-        progress.Show();
+        var (form, progress) = Open();
+        using var window = form;
         var bar = progress.Controls.OfType<ProgressBar>().Single();
         var labels = progress.Controls.OfType<Label>().ToList();
         Serve(0);
@@ -80,10 +88,8 @@ public class UpdateTests : IDisposable
     [Fact]
     public void Cancel_StopsTheDownload_AndLeavesNoPartialFile() => Ui.Run(async () =>
     {
-        using var form = new Form1(false);
-        form.Show();
-        var progress = new UpdateProgressForm(form);
-        progress.Show();
+        var (form, progress) = Open();
+        using var window = form;
         var bar = progress.Controls.OfType<ProgressBar>().Single();
         var cancel = progress.Controls.OfType<ModernButton>().Single();
         Serve(50);
@@ -99,10 +105,8 @@ public class UpdateTests : IDisposable
     [Fact]
     public void Failure_ClosesTheProgress_AndShowsTheReason() => Ui.Run(async () =>
     {
-        using var form = new Form1(false);
-        form.Show();
-        var progress = new UpdateProgressForm(form);
-        progress.Show();
+        var (form, progress) = Open();
+        using var window = form;
         _ = Task.Run(async () =>
         {
             var context = await server.GetContextAsync();
