@@ -47,10 +47,11 @@ namespace Puppy
             }
         }
 
-        private async Task AnimateAsync(Point startPos, Point endPos, float startOpacity, float endOpacity, bool isHiding)
+        private async Task<bool> AnimateAsync(Point startPos, Point endPos, float startOpacity, float endOpacity, bool isHiding)
         {
             // A new call cancels any animation still running, so two loops never drive the same
-            // form at once.
+            // form at once. Returns false when cancelled, so the caller leaves the form to the
+            // newer call.
             _cts?.Cancel();
             _cts = new CancellationTokenSource();
             var token = _cts.Token;
@@ -105,17 +106,16 @@ namespace Puppy
             {
                 timeEndPeriod(1);
             }
+            return !token.IsCancellationRequested;
         }
 
         public async Task HideTo(Point target)
         {
             if (_form.IsDisposed) return;
-            // The bounds saved here are restored after hiding and reused as the target size by
+            // The bounds saved here are restored after hiding and reused as the target bounds by
             // ShowFrom.
             _lastBounds = _form.Bounds;
-            await AnimateAsync(_form.Location, target, 1f, 0f, true);
-
-            if (!_form.IsDisposed)
+            if (await AnimateAsync(_form.Location, target, 1f, 0f, true) && !_form.IsDisposed)
             {
                 _form.Hide();
                 _form.Opacity = 1.0;
@@ -130,19 +130,17 @@ namespace Puppy
         {
             if (_form.IsDisposed) return;
             Rectangle desired = _form.Bounds;
-            // Width stays 0 until HideTo has run once; before that the form's current size is
-            // kept.
+            // Width stays 0 until HideTo has run once; before that the form's current bounds are
+            // kept. A hide cut short leaves the form part way, so its saved bounds are used.
             if (_lastBounds.Width > 0)
-                desired.Size = _lastBounds.Size;
+                desired = _lastBounds;
 
             // The form starts as a transparent 40 by 40 box at the source point, matching the
             // minimum animated size.
             _form.SetBounds(source.X, source.Y, 40, 40);
             _form.Opacity = 0;
             _form.Show();
-            await AnimateAsync(source, desired.Location, 0f, 1f, false);
-
-            if (!_form.IsDisposed)
+            if (await AnimateAsync(source, desired.Location, 0f, 1f, false) && !_form.IsDisposed)
             {
                 _form.Bounds = desired;
                 _form.Opacity = 1.0;

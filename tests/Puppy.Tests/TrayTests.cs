@@ -27,6 +27,14 @@ public class TrayTests
 
         form.trayIcon.ContextMenuStrip.Items[0].PerformClick(); // 열기
         await Ui.Until(() => form.Visible && form.Bounds == bounds && form.Opacity == 1.0 && web.Visible);
+
+        // a show that cuts a hide short: the hide gives way, and the window comes back whole
+        var animator = new TrayAnimator(form);
+        var hiding = animator.HideTo(Point.Empty);
+        await Task.Delay(50);
+        await animator.ShowFrom(Point.Empty);
+        await hiding;
+        Assert.True(form.Visible && form.Bounds == bounds && web.Visible);
     });
 
     [Fact]
