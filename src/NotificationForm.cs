@@ -307,6 +307,8 @@ namespace Puppy
                     // Runs before the window is shown, so the position and handlers set here apply
                     // from the first display.
                     setupAction(form);
+                    // 등록 전에 핸들을 만들어, 다른 스레드가 닫을 때 늘 이 스레드로 보내게 한다
+                    _ = form.Handle;
 
                     bool shouldRun = false;
                     lock (_lockObj)
