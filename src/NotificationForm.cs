@@ -65,7 +65,7 @@ namespace Puppy
 
             _message = message;
             labelMessage.Text = _message;
-            labelMessage.AutoSize = true;
+            labelMessage.AutoSize = false; // 레이아웃이 정한 여백 포함 크기를 유지
             labelMessage.BackColor = System.Drawing.Color.Transparent;
             labelMessage.TextAlign = System.Drawing.ContentAlignment.MiddleCenter;
 
@@ -179,7 +179,9 @@ namespace Puppy
             float scale = dpi / 96f;
 
             // DPI 스케일링 큰 폰트 우리는 무조건 17px
-            labelMessage.Font = new Font(labelMessage.Font.FontFamily, 17f, labelMessage.Font.Style);
+            var oldFont = labelMessage.Font;
+            labelMessage.Font = new Font(oldFont.FontFamily, 17f, oldFont.Style);
+            oldFont.Dispose(); // 이전 폰트의 GDI 핸들 해제
 
             // 물리 px 변환
             int S(int px) => (int)Math.Round(px * scale);
@@ -471,7 +473,6 @@ namespace Puppy
             StartPosition = FormStartPosition.CenterScreen;
             Text = "NotificationForm";
             TopMost = true;
-            Load += new System.EventHandler(NotificationForm_Load);
             ResumeLayout(false);
             PerformLayout();
         }
