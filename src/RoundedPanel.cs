@@ -244,10 +244,12 @@ namespace Puppy
             g.SmoothingMode = SmoothingMode.AntiAlias;
             g.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.HighQualityBicubic;
 
-            Bitmap bmp = Checked ? Resource.auto_enable : Resource.auto_disable;
-
-            if (bmp != null)
-                g.DrawImage(bmp, this.ClientRectangle);
+            // 리소스를 읽을 때마다 새 비트맵이 만들어지므로 그린 뒤 해제한다
+            using (Bitmap bmp = Checked ? Resource.auto_enable : Resource.auto_disable)
+            {
+                if (bmp != null)
+                    g.DrawImage(bmp, this.ClientRectangle);
+            }
         }
     }
 }

@@ -41,7 +41,7 @@ namespace Puppy
             }
             // Draws a 2-pixel border inset by one pixel so its right and bottom edges stay inside
             // the client area.
-            this.Paint += (s, e) => e.Graphics.DrawRectangle(new Pen(Color.FromArgb(74, 144, 226), 2), 0, 0, Width - 1, Height - 1);
+            this.Paint += (s, e) => { using (var pen = new Pen(Color.FromArgb(74, 144, 226), 2)) e.Graphics.DrawRectangle(pen, 0, 0, Width - 1, Height - 1); };
 
             int innerWidth = this.Width - Dip(40);
 
