@@ -1,6 +1,5 @@
 using System.Drawing;               // 색상 및 도형, 폰트
 using System.Runtime.InteropServices; // Win32 API
-using Puppy;
 
 namespace Puppy
 {

@@ -226,7 +226,7 @@ namespace Puppy
         public AutoImgButton()
         {
             // Converts 96-DPI units to device pixels; 30 at 144 DPI gives 45.
-            int Dip(int v) => (int)Math.Round((double)(v * (this.DeviceDpi / 96f)));
+            int Dip(int v) => (int)Math.Round(v * (this.DeviceDpi / 96f));
             this.Size = new Size(Dip(30), Dip(30));
             this.Cursor = Cursors.Hand;
             this.BackColor = Color.Transparent;
