@@ -11,10 +11,10 @@ namespace Puppy
         /// Converts a 96-DPI value to this form's DPI; at 144 DPI, Dip(200) is 300.
         /// </summary>
         private int Dip(int v) => (int)Math.Round(v * (this.DeviceDpi / 96.0f));
-        private ProgressBar pb = new ProgressBar();
-        private Label lblStatus = new Label();
-        private Label lblSpeed = new Label();
-        private Label lblSize = new Label();
+        private ProgressBar pb;
+        private Label lblStatus;
+        private Label lblSpeed;
+        private Label lblSize;
         private ModernButton btnCancel;
         public CancellationTokenSource CTS = new CancellationTokenSource();
 
