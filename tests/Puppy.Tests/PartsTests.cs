@@ -36,8 +36,9 @@ public class PartsTests
         Cursor.Position = new Point(wa.Right - 5, wa.Bottom - 5);
         NotificationForm.ShowNotificationFormAtMousePosition("화면 오른쪽 아래 끝에서 띄운 조금 긴 알림입니다");
         NotificationForm popup = null;
-        await Ui.Until(() => (popup = Ui.Popup("오른쪽 아래")) != null);
+        // Mono's X11 driver can report the window's first place for a moment after it is shown
+        await Ui.Until(() => (popup = Ui.Popup("오른쪽 아래")) != null
+            && new Point(popup.Right, popup.Bottom) == new Point(wa.Right - 15, wa.Bottom - 15));
         Assert.True(wa.Contains(popup.Bounds));
-        Assert.Equal(new Point(wa.Right - 15, wa.Bottom - 15), new Point(popup.Right, popup.Bottom));
     });
 }
